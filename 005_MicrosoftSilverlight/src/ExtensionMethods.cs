@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+
+namespace Microsoft.Silverlight
+{
+    /// <summary>
+    /// Collection of simple helper functions for string parsing
+    /// </summary>
+    static class ExtensionMethods
+    {
+        /// <summary>
+        /// Gets the value after the 'match' first instance
+        /// </summary>
+        /// <param name="source">Source value to evaluate.</param>
+        /// <param name="match">String to find and parse from.</param>
+        /// <returns>Remaining string after the match, excluding the match.</returns>
+        public static string After(this string source, string match)
+        {
+            return source.After(match, true);
+        }
+
+        /// <summary>
+        /// Gets the value after the 'match' instance.
+        /// </summary>
+        /// <param name="source">Source value to evaluate.</param>
+        /// <param name="match">String to find and parse from.</param>
+        /// <param name="useFirstInstance">Bool - use the first (true) or last (false) instance</param>
+        /// <returns>Remaining string after the match, excluding the match.</returns>
+        public static string After(this string source, string match, bool useFirstInstance)
+        {
+            // A missing match gives index -1, so the result starts at match.Length - 1; with a
+            // one-character match that is the whole string. A null source throws.
+            return source.Substring(((useFirstInstance) ? source.IndexOf(match) : source.LastIndexOf(match)) + match.Length);
+        }
+
+
+
+        /// <summary>
+        /// Gets the value before the 'match' first instance.
+        /// </summary>
+        /// <param name="source">Source value to evaluate.</param>
+        /// <param name="match">String to find and parse from.</param>
+        /// <returns>Remaining string before the first match.</returns>
+        public static string Before(this string source, string match)
+        {
+            return source.Before(match, true);
+        }
+
+        /// <summary>
+        /// Gets the value before the 'match' instance.
+        /// </summary>
+        /// <param name="source">Source value to evaluate.</param>
+        /// <param name="match">String to find and parse from.</param>
+        /// <param name="useFirstInstance">Bool - use the first (true) or last (false) instance</param>
+        /// <returns>Remaining string before the match.</returns>
+        public static string Before(this string source, string match, bool useFirstInstance)
+        {
+            // A null or empty source comes back unchanged.
+            if (String.IsNullOrEmpty(source)) return source;
+            int pos = (useFirstInstance) ? source.IndexOf(match) : source.LastIndexOf(match);
+            // A missing match returns the whole source, so callers may call this without checking
+            // first.
+            if (pos < 0 || pos > source.Length) return source;
+            return source.Substring(0, pos);
+        }
+    }
+}
