@@ -21,6 +21,10 @@ namespace MediaEncoderService
         /// config web, not from an app setting.
         /// </summary>
         public static string AutoEncodeList         = "Media Encoder Auto Encode";
+        /// <summary>
+        /// Title of the list on the monitor web that queues uploaded files with their action.
+        /// </summary>
+        public static string QueueList              = "Media Encoder Queue";
         public static string DefaultEncoderOutputName = "EncoderOutput.wmv";
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace MediaEncoderService
             serverRelativeBaseUrl = outputPath;
             // Removes the monitor root, e.g. "D:\Up\w\l\5" with root "D:\Up" becomes "/w/l/5",
             // then "/_layouts/NetworkFileStore/UploadFolder/w/l/5".
-            serverRelativeBaseUrl = serverRelativeBaseUrl.Replace(config.ConfigurationList.GetValueByKey(Constants.MediaEncoderMonitorPath), string.Empty).Replace(Path.DirectorySeparatorChar, '/');
+            serverRelativeBaseUrl = serverRelativeBaseUrl.Replace(config.ConfigurationList.GetValueByKey(Constants.MediaEncoderMonitorPath), string.Empty).Replace('\\', '/');
 
             if (!serverRelativeBaseUrl.StartsWith("/"))
                 serverRelativeBaseUrl = string.Format("/{0}", serverRelativeBaseUrl);
