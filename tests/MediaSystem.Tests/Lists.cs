@@ -28,7 +28,7 @@ namespace MediaSystem.Tests
             if (Directory.Exists(Root))
                 Directory.Delete(Root, true);
             Directory.CreateDirectory(ItemFolder);
-            File.WriteAllText(DataFile, File.ReadAllText("lists.xml").Replace("127.0.0.1:8711", "127.0.0.1:8712").Replace("/tmp/MediaEncoder/Upload", Upload));
+            File.WriteAllText(DataFile, File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "lists.xml")).Replace("127.0.0.1:8711", "127.0.0.1:8712").Replace("/tmp/MediaEncoder/Upload", Upload));
             Config("MediaEncoder.WebServiceInterval", queueInterval);
             MakeMedia("clip.avi", "-f lavfi -i testsrc=duration=2:size=160x120:rate=10 -f lavfi -i sine=duration=2 -shortest");
 
