@@ -24,7 +24,7 @@ namespace WebPartsExample
             staticPlayer.MediaSource = "http://portal/media/clip.wmv";
             staticPlayer.PlaceHolderSource = "http://portal/media/clip.jpg";
             staticPlayer.LogoWatermarkSource = "http://portal/media/logo.png";
-            add(page, staticPlayer);
+            AddWithToolPane(page, staticPlayer);
 
             DataTable table = new DataTable();
             table.Columns.Add("@MediaUrl");
@@ -36,17 +36,17 @@ namespace WebPartsExample
             connectedPlayer.DownloadUrlPropertyName = "@DownloadUrl";
             connectedPlayer.ImageUrlPropertyName = "ImageUrl";
             connectedPlayer.SetConnectionInterface(new RowProvider(table));
-            add(page, connectedPlayer);
+            AddWithToolPane(page, connectedPlayer);
 
             MediaWebPart player = new MediaWebPart();
             player.Width = "320";
             player.Height = "240";
             player.MediaSource = "http://portal/media/clip.wmv";
             player.PlaceHolderSource = "http://portal/media/clip.jpg";
-            add(page, player);
+            AddWithToolPane(page, player);
 
             MediaWebPart_Old oldPlayer = new MediaWebPart_Old();
-            add(page, oldPlayer);
+            AddWithToolPane(page, oldPlayer);
             CellProvider cells = new CellProvider();
             cells.Title = "Media Links";
             cells.Connect(oldPlayer, "MyCellConsumerInterface", @"media\clips\clip.wmv");
@@ -54,19 +54,22 @@ namespace WebPartsExample
         }
 
         /// <summary>
-        /// Adds the part to the form, and after it a tool pane with the part's tool parts.
+        /// Adds the part to the form, and after it a tool pane with the part's tool parts, each
+        /// followed by its title and type.
         /// </summary>
-        private static void add(Page page, Microsoft.SharePoint.WebPartPages.WebPart part)
+        public static ToolPart[] AddWithToolPane(Page page, Microsoft.SharePoint.WebPartPages.WebPart part)
         {
             page.Form.Controls.Add(part);
             ToolPane pane = new ToolPane();
             pane.SelectedWebPart = part;
             page.Form.Controls.Add(pane);
-            foreach (ToolPart toolPart in part.GetToolParts())
+            ToolPart[] toolParts = part.GetToolParts();
+            foreach (ToolPart toolPart in toolParts)
             {
                 pane.Controls.Add(toolPart);
                 pane.Controls.Add(new LiteralControl(string.Format("<p>Tool part: {0} ({1})</p>", toolPart.Title, toolPart.GetType().Name)));
             }
+            return toolParts;
         }
     }
 }

@@ -38,20 +38,9 @@ namespace MediaSystem.Tests
             return string.Join("|", Regex.Matches(html, "name=\"initParams\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
-        /// <summary>
-        /// Adds the part with a tool pane holding its tool parts, and gives the tool parts.
-        /// </summary>
-        private static ToolPart[] AddWithToolPane(Page page, WebPart part)
+        private static string ToolParts(string html)
         {
-            page.Form.Controls.Add(part);
-            ToolPane pane = new ToolPane();
-            pane.SelectedWebPart = part;
-            page.Form.Controls.Add(pane);
-            ToolPart[] toolParts = part.GetToolParts();
-            foreach (ToolPart toolPart in toolParts)
-                pane.Controls.Add(toolPart);
-            Show(page, string.Join(",", toolParts.Select(t => t.GetType().Name)));
-            return toolParts;
+            return string.Join(",", Regex.Matches(html, @"<p>Tool part: [^<]* \((\w+)\)</p>").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         private static List<TextBox> Boxes(Control toolPart)
@@ -145,7 +134,7 @@ namespace MediaSystem.Tests
             {
                 MediaWebPart part = new MediaWebPart();
                 part.MediaSource = "http://portal/old.wmv";
-                ToolPart[] toolParts = AddWithToolPane(page, part);
+                ToolPart[] toolParts = Program.AddWithToolPane(page, part);
                 List<TextBox> boxes = Boxes(toolParts[0]);
                 Show(page, string.Join(",", boxes.Select(b => b.Text)));
 
@@ -154,7 +143,7 @@ namespace MediaSystem.Tests
                 toolParts[0].ApplyChanges();
             });
 
-            Assert.Contains("[MediaToolPart,WebPartToolPart,CustomPropertyToolPart]", html);
+            Assert.Equal("MediaToolPart,WebPartToolPart,CustomPropertyToolPart", ToolParts(html));
             Assert.Contains("[http://portal/old.wmv,]", html);
             Assert.Equal("MediaFileUrl=http://portal/new.wmv,MediaImageUrl=http://portal/new.jpg", InitParams(html));
         }
@@ -170,7 +159,7 @@ namespace MediaSystem.Tests
                 part.LogoWatermarkSource = "logo.png";
                 part.MediaUrlPropertyName = "@Media";
                 part.ImageUrlPropertyName = "Image";
-                ToolPart[] toolParts = AddWithToolPane(page, part);
+                ToolPart[] toolParts = Program.AddWithToolPane(page, part);
                 List<TextBox> boxes = Boxes(toolParts[0]).Concat(Boxes(toolParts[1])).ToList();
                 Show(page, string.Join(",", boxes.Select(b => b.Text)));
 
@@ -182,7 +171,7 @@ namespace MediaSystem.Tests
                     part.MediaUrlPropertyName, part.DownloadUrlPropertyName, part.ImageUrlPropertyName, part.LogoWatermarkPropertyName));
             });
 
-            Assert.Contains("[MediaStaticToolPart,MediaConnectionToolPart,WebPartToolPart,CustomPropertyToolPart]", html);
+            Assert.Equal("MediaStaticToolPart,MediaConnectionToolPart,WebPartToolPart,CustomPropertyToolPart", ToolParts(html));
             Assert.Contains("[a.wmv,a.jpg,logo.png,@Media,,Image,]", html);
             Assert.Contains("[typed0,typed1,typed2,typed3,typed4,typed5,typed6]", html);
         }
