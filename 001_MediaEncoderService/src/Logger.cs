@@ -18,7 +18,7 @@ namespace MediaEncoderService
     }
 
     /// <summary>
-    /// Writes timestamped lines to the named log file beside the program and raises LogEvent with
+    /// Writes timestamped lines to the named log file beside the service's assembly and raises LogEvent with
     /// each line, its line end included.
     /// </summary>
     public static class Logger
@@ -37,7 +37,7 @@ namespace MediaEncoderService
             {
                 lock (fileLock)
                 {
-                    File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, logName), line);
+                    File.AppendAllText(Path.Combine(Path.GetDirectoryName(typeof(Logger).Assembly.Location), logName), line);
                 }
             }
 

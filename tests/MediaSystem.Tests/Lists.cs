@@ -21,6 +21,8 @@ namespace MediaSystem.Tests
         public static readonly string Upload = Path.Combine(Root, "Upload");
         public static readonly string ItemFolder = Path.Combine(Upload, WebID, ListID, "1");
         private static readonly string DataFile = Path.Combine(Root, "lists.xml");
+        public static readonly string LogFolder = Path.GetDirectoryName(typeof(MediaEncoderService.Logger).Assembly.Location);
+        public static readonly string QueueLogFile = Path.Combine(LogFolder, MediaEncoderService.Constants.QueueLog);
         private static ListsServer server;
 
         public static void Reset(string queueInterval = "3600")
@@ -28,6 +30,7 @@ namespace MediaSystem.Tests
             if (Directory.Exists(Root))
                 Directory.Delete(Root, true);
             Directory.CreateDirectory(ItemFolder);
+            File.Delete(QueueLogFile);
             File.WriteAllText(DataFile, File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "lists.xml")).Replace("127.0.0.1:8711", "127.0.0.1:8712").Replace("/tmp/MediaEncoder/Upload", Upload));
             Config("MediaEncoder.WebServiceInterval", queueInterval);
             MakeMedia("clip.avi", "-f lavfi -i testsrc=duration=2:size=160x120:rate=10 -f lavfi -i sine=duration=2 -shortest");

@@ -10,7 +10,7 @@ namespace MediaSystem.Tests
         [Fact]
         public void LinesGoToTheNamedFileAndTheEventUnlessFileWritingIsOff()
         {
-            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.log");
+            string file = Path.Combine(Lists.LogFolder, "test.log");
             File.Delete(file);
             string message = null;
             EventHandler<LogEventArgs> handler = (sender, e) => message = e.Message;

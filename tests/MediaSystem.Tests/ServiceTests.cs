@@ -113,7 +113,7 @@ namespace MediaSystem.Tests
 
             Assert.Single(Lists.List("Media Encoder Queue").Elements("Row"));
             Assert.Null(Value("Duration"));
-            Assert.Contains("No external store is configured", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, Constants.QueueLog)));
+            Assert.Contains("No external store is configured", File.ReadAllText(Lists.QueueLogFile));
         }
 
         [Fact]
@@ -126,7 +126,7 @@ namespace MediaSystem.Tests
             XElement left = Lists.List("Media Encoder Queue").Elements("Row").Single();
             Assert.EndsWith("missing.avi", (string)left.Attribute("FilePath"));
             Assert.True(File.Exists(Path.Combine(Lists.ItemFolder, "clip.wmv")));
-            Assert.Contains("Error[Encode]", File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, Constants.QueueLog)));
+            Assert.Contains("Error[Encode]", File.ReadAllText(Lists.QueueLogFile));
         }
 
         [Fact]
