@@ -62,7 +62,7 @@ namespace SharePointLists
 
         private void answer(HttpListenerContext context)
         {
-            XElement result;
+            XElement body;
             try
             {
                 XElement call = XDocument.Load(context.Request.InputStream).Descendants(Soap + "Body").Elements().First();
@@ -76,7 +76,7 @@ namespace SharePointLists
                 if (list == null)
                     throw new ArgumentException(string.Format("List '{0}' does not exist at '{1}'.", value(call, "listName"), web));
 
-                result = new XElement(Lists + (call.Name.LocalName + "Result"));
+                XElement result = new XElement(Lists + (call.Name.LocalName + "Result"));
                 switch (call.Name.LocalName)
                 {
                     case "GetListItems":
@@ -93,15 +93,14 @@ namespace SharePointLists
                     default:
                         throw new NotSupportedException(call.Name.LocalName);
                 }
+                body = new XElement(Lists + (call.Name.LocalName + "Response"), result);
             }
             catch (Exception ee)
             {
                 context.Response.StatusCode = 500;
-                result = new XElement(Soap + "Fault", new XElement("faultcode", "soap:Server"), new XElement("faultstring", ee.Message));
+                body = new XElement(Soap + "Fault", new XElement("faultcode", "soap:Server"), new XElement("faultstring", ee.Message));
             }
 
-            XElement body = result.Name == Soap + "Fault" ? result
-                : new XElement(Lists + (result.Name.LocalName.Replace("Result", "Response")), result);
             byte[] bytes = Encoding.UTF8.GetBytes(new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap),
                 new XElement(Soap + "Body", body)).ToString(SaveOptions.DisableFormatting));
             context.Response.ContentType = "text/xml; charset=utf-8";
