@@ -28,9 +28,10 @@ namespace Microsoft.Silverlight
         /// <returns>Remaining string after the match, excluding the match.</returns>
         public static string After(this string source, string match, bool useFirstInstance)
         {
-            // A missing match gives index -1, so the result starts at match.Length - 1; with a
-            // one-character match that is the whole string. A null source throws.
-            return source.Substring(((useFirstInstance) ? source.IndexOf(match) : source.LastIndexOf(match)) + match.Length);
+            // A missing match returns the whole source, as Before does. A null source throws.
+            int pos = (useFirstInstance) ? source.IndexOf(match) : source.LastIndexOf(match);
+            if (pos < 0) return source;
+            return source.Substring(pos + match.Length);
         }
 
 

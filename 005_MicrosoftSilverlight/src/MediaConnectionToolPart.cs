@@ -67,8 +67,8 @@ namespace Microsoft.Silverlight
 
             newRow = new TableRow();
             cell = new TableCell();
-            // The download field, when set, replaces the media address both in the download link
-            // and as the file passed to the player.
+            // The download field, when set, replaces the media address in the download link; the
+            // player still gets the media address.
             var lblDownloadUrlProp = new Label(); lblDownloadUrlProp.Text = "Download Tracking URL Field";
             cell.Controls.Add(lblDownloadUrlProp);
             newRow.Cells.Add(cell);

@@ -9,6 +9,7 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using System.Xml.Serialization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web.UI.SilverlightControls;
 
 namespace Microsoft.Silverlight
@@ -132,8 +133,7 @@ namespace Microsoft.Silverlight
             // to the value typed in the tool pane.
             var currentImageSource = (string.IsNullOrEmpty(this.connectedImageSource)) ? PlaceHolderSource : connectedImageSource;
             var currentLogoSource = (string.IsNullOrEmpty(this.connectedLogoSource)) ? LogoWatermarkSource : connectedLogoSource;
-            // With no download field connected, the download link and the player both use the
-            // media address itself.
+            // With no download field connected, the download link uses the media address itself.
             var currentDownloadSource = (string.IsNullOrEmpty(this.connectedDownloadSource)) ? currentMediaSource : connectedDownloadSource;
 
             // get the media extension; from the final media path
@@ -143,7 +143,7 @@ namespace Microsoft.Silverlight
             if (!string.IsNullOrEmpty(currentMediaSource)) MediaExtension = currentMediaSource.After(".", false);
 
             // check to see the extension is either WMV, MPA or MP3
-            if ("wmv mpa mp3".Contains(MediaExtension.ToLower()))
+            if ("wmv mpa mp3".Split(' ').Contains(MediaExtension.ToLower()))
             {
                 // set the silverlight control properties (initParams)
                 this.slMediaControl.ID = "SilverlightMediaPlayer";
@@ -152,10 +152,10 @@ namespace Microsoft.Silverlight
                 this.slMediaControl.Source = "~/ClientBin/SilverlightMediaPlayer2/SilverlightMediaPlayer2.xap";
                 this.slMediaControl.Width = new Unit(Width);
                 this.slMediaControl.Height = new Unit(Height);
-                // The player receives the download address, not the media address, as its file;
-                // without a download field connected the two are the same.
+                // The player receives the media address whose extension was checked above; the
+                // download address is only for the link.
                 this.slMediaControl.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1},LogoUrl={2}",
-                                                                    currentDownloadSource,
+                                                                    currentMediaSource,
                                                                     currentImageSource,
                                                                     currentLogoSource);
 
@@ -188,7 +188,13 @@ namespace Microsoft.Silverlight
                 var imageWidth = (int)(webPartWidth * .8);
                 var imageHeight = (int)(webPartHeight * .8);
 
-                writer.WriteLine("<a href=\"" + HttpUtility.HtmlAttributeEncode(currentDownloadSource) + "\"><image src=\"" + HttpUtility.HtmlAttributeEncode(currentImageSource) + "\" alt=\"Click to Download Item\" width=\"" + imageWidth.ToString() + "\" height=\"" + imageHeight.ToString() + "\" /></a>");
+                // The link keeps an http or https address, or one without a scheme; any other
+                // scheme, such as a script one, is replaced by "#". Browsers skip spaces and
+                // control characters in a scheme, so this check skips them too.
+                var linkScheme = new string(currentDownloadSource.Where(c => c > ' ').ToArray());
+                var downloadLink = (Regex.IsMatch(linkScheme, "^[a-z][a-z0-9+.-]*:", RegexOptions.IgnoreCase) && !Regex.IsMatch(linkScheme, "^https?:", RegexOptions.IgnoreCase)) ? "#" : currentDownloadSource;
+
+                writer.WriteLine("<a href=\"" + HttpUtility.HtmlAttributeEncode(downloadLink) + "\"><image src=\"" + HttpUtility.HtmlAttributeEncode(currentImageSource) + "\" alt=\"Click to Download Item\" width=\"" + imageWidth.ToString() + "\" height=\"" + imageHeight.ToString() + "\" /></a>");
                 writer.WriteBreak();
                 writer.WriteLine("Click the image to download the file.");
             }
@@ -253,7 +259,9 @@ namespace Microsoft.Silverlight
         /// <param name="rowData">The row data.</param>
         private void GetRowData(object rowData)
         {
-            // the rowData is always returned as a DataRowView
+            // the rowData is a DataRowView, or null when the provider has no current row; then the
+            // static properties stay in effect
+            if (rowData == null) return;
             var dataRowView = (System.Data.DataRowView)rowData;
             // The row is only read through the field names found in the provider schema below.
             var row         = dataRowView.Row;
@@ -295,6 +303,8 @@ namespace Microsoft.Silverlight
         /// <param name="e">A container of event data.</param>
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
+
             // Row data is fetched before Render, which reads the connected values; without a
             // provider those values stay empty.
             if (provider != null) provider.GetRowData(GetRowData);

@@ -6,7 +6,8 @@ using Microsoft.SharePoint.WebPartPages.Communication;
 namespace WebPartsExample
 {
     /// <summary>
-    /// Provides the first row of a table, its fields named by the table's columns.
+    /// Provides the first row of a table, its fields named by the table's columns, or null for an
+    /// empty table, as a list with no current row does.
     /// </summary>
     public class RowProvider : IWebPartRow
     {
@@ -14,7 +15,7 @@ namespace WebPartsExample
 
         public RowProvider(DataTable table)
         {
-            row = table.DefaultView[0];
+            row = (table.Rows.Count == 0) ? null : table.DefaultView[0];
         }
 
         public PropertyDescriptorCollection Schema

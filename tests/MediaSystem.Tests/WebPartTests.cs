@@ -53,7 +53,7 @@ namespace MediaSystem.Tests
         }
 
         [Fact]
-        public void V2PlayerTakesTheDownloadFieldAndConnectedValuesOverStaticOnes()
+        public void V2PlayerTakesTheMediaFieldAndConnectedValuesOverStaticOnes()
         {
             string html = Render(page =>
             {
@@ -78,10 +78,17 @@ namespace MediaSystem.Tests
                 connected.ImageUrlPropertyName = "ImageUrl";
                 connected.SetConnectionInterface(new RowProvider(table));
                 page.Form.Controls.Add(connected);
+
+                MediaWebPartv2 noRow = new MediaWebPartv2();
+                noRow.MediaSource = "http://portal/static.mp3";
+                noRow.MediaUrlPropertyName = "MediaUrl";
+                noRow.SetConnectionInterface(new RowProvider(table.Clone()));
+                page.Form.Controls.Add(noRow);
             });
 
             Assert.Equal("MediaFileUrl=http://portal/clip.wmv,MediaImageUrl=http://portal/clip.jpg,LogoUrl=" +
-                "|MediaFileUrl=http://portal/get?talk.mp3,MediaImageUrl=http://portal/talk.jpg,LogoUrl=http://portal/logo.png", InitParams(html));
+                "|MediaFileUrl=http://portal/talk.mp3,MediaImageUrl=http://portal/talk.jpg,LogoUrl=http://portal/logo.png" +
+                "|MediaFileUrl=http://portal/static.mp3,MediaImageUrl=,LogoUrl=", InitParams(html));
             Assert.Contains("<param name=\"source\" value=\"/portal/ClientBin/SilverlightMediaPlayer2/SilverlightMediaPlayer2.xap\">", html);
             Assert.Contains("width=\"400px\" height=\"300px\"", html);
         }
@@ -100,11 +107,26 @@ namespace MediaSystem.Tests
                 sized.Height = "250";
                 sized.MediaSource = "http://portal/paper.pdf";
                 page.Form.Controls.Add(sized);
+                MediaWebPartv2 script = new MediaWebPartv2();
+                script.MediaSource = "javascript:void(0)";
+                page.Form.Controls.Add(script);
             });
 
             Assert.Contains("<a href=\"http://portal/paper.pdf\"><image src=\"http://portal/paper.png\" alt=\"Click to Download Item\" width=\"320\" height=\"240\" /></a>", html);
             Assert.Contains("width=\"400\" height=\"200\"", html);
+            Assert.Contains("<a href=\"#\">", html);
+            Assert.DoesNotContain("href=\"javascript", html);
             Assert.DoesNotContain("<object", html);
+        }
+
+        [Fact]
+        public void AfterAMissingMatchGivesTheWholeSource()
+        {
+            MethodInfo after = typeof(MediaWebPartv2).Assembly.GetType("Microsoft.Silverlight.ExtensionMethods")
+                .GetMethod("After", new[] { typeof(string), typeof(string), typeof(bool) });
+
+            Assert.Equal("clip.wmv", after.Invoke(null, new object[] { "clip.wmv", "://", true }));
+            Assert.Equal("wmv", after.Invoke(null, new object[] { "clip.wmv", ".", false }));
         }
 
         [Fact]
