@@ -77,8 +77,7 @@ namespace MediaEncoderService
         }
 
         /// <summary>
-        /// The result reflects only the auto encode list, since each later assignment overwrites
-        /// changed.
+        /// True if the configuration list, the external stores or the auto encode list changed.
         /// </summary>
         public bool Update()
         {
@@ -91,9 +90,9 @@ namespace MediaEncoderService
                 parseThumbnails();
             }
 
-            changed = externalStores.Update(configWeb, externalStoresList);
+            changed |= externalStores.Update(configWeb, externalStoresList);
 
-            changed = autoEncode.Update(configWeb, Constants.AutoEncodeList);
+            changed |= autoEncode.Update(configWeb, Constants.AutoEncodeList);
 
             return changed;
         }
@@ -106,13 +105,13 @@ namespace MediaEncoderService
                 string thumbConfig = ConfigurationList.GetValueByKey(Constants.MediaEncoderFileTypeThumbnail);
                 // Expected format is "ext:url;ext:url", for example "mp3:/img/audio.gif"; entries
                 // without exactly one colon are skipped, so URLs containing a colon are dropped. A
-                // repeated extension throws on Add.
+                // repeated extension keeps its last address.
                 foreach (string thumb in thumbConfig.Split(';'))
                 {
                     string[] vals = thumb.Split(':');
                     if (vals.Length == 2)
                     {
-                        thumbnails.Add(vals[0].ToLower(), vals[1]);
+                        thumbnails[vals[0].ToLower()] = vals[1];
                     }
                 }
         }

@@ -23,9 +23,8 @@ namespace MediaEncoderService
         {
             if (configValues.Columns.Contains("ListName"))
             {
-                // The key is quoted into a filter expression, so a list name containing a single
-                // quote breaks the Select.
-                string expression = string.Format("ListName='{0}'", key);
+                // The key is quoted into a filter expression, with its single quotes doubled.
+                string expression = string.Format("ListName='{0}'", key.Replace("'", "''"));
                 return configValues.Select(expression);
             }
             return new DataRow[0];

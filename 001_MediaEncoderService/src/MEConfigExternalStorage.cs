@@ -52,9 +52,8 @@ namespace MediaEncoderService
                 this.rawConfig = rawConfig;
 
                 Logger.WriteLine(Constants.ConfigLog, "External File Stores web service values have changed.");
-                // The old map is cleared before rows are added, so a row with a duplicate key
-                // throws partway and leaves the map partly filled while rawConfig already marks it
-                // as current.
+                // The old map is cleared before rows are added; of rows with the same key, the last
+                // one stays.
                 this.configValues.Clear();
 
                 
@@ -70,7 +69,7 @@ namespace MediaEncoderService
                     element.ListName = row["ListName"].ToString();
                     element.WebID = row["WebID"].ToString();
                     element.WebUrl = row["WebUrl"].ToString();
-                    this.configValues.Add(key, element);
+                    this.configValues[key] = element;
 
                     Logger.WriteLine(Constants.ConfigLog, "Adding section {0}", key);
                 }

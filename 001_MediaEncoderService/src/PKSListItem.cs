@@ -116,9 +116,8 @@ namespace MediaEncoderService
                 if (FileName.ToLower().EndsWith(".wmv"))
                     return FileName;
                 
-                // Replace swaps every occurrence of the extension text, so "mp4file.mp4" becomes
-                // "wmvfile.wmv".
-                return filepath.Substring(filepath.LastIndexOf('\\') + 1).Replace(FileExt, "wmv");
+                // Only the extension is swapped, so "mp4file.mp4" becomes "mp4file.wmv".
+                return Path.ChangeExtension(FileName, "wmv");
             }
         }
 
@@ -457,7 +456,7 @@ namespace MediaEncoderService
                         string xml = field.FieldValue;
                         // "[Name]" in the format becomes the file name without its extension, e.g.
                         // "clip.avi" with "[Name]_low.wmv" gives "clip_low.wmv".
-                        string filename = row["FileNameFormat"].ToString().Replace("[Name]", FileName.Replace(fileExt, "").TrimEnd('.'));
+                        string filename = row["FileNameFormat"].ToString().Replace("[Name]", Path.GetFileNameWithoutExtension(FileName));
                         xml = xml.Replace("</Files>", Constants.FileXml.Replace("Thumbnail.jpg", filename));
                         field.FieldValue = xml;
                     }

@@ -76,10 +76,12 @@ namespace MediaSystem.Tests
         [Fact]
         public void EncodeWritesTheWmvAndItsValues()
         {
-            Lists.Queue("Encode", Clip);
+            File.Copy(Path.Combine(Lists.ItemFolder, "clip.avi"), Path.Combine(Lists.ItemFolder, "avid.avi"));
+            Lists.Queue("Encode", Lists.WebID + "/" + Lists.ListID + "/1/avid.avi", Clip);
 
             Lists.RunQueue();
 
+            Assert.True(File.Exists(Path.Combine(Lists.ItemFolder, "avid.wmv")));
             FileInfo wmv = new FileInfo(Path.Combine(Lists.ItemFolder, "clip.wmv"));
             Assert.True(wmv.Exists);
             Assert.Equal(wmv.Length.ToString(), Value("SizeInBytes"));
