@@ -202,6 +202,8 @@ namespace SilverlightMediaPlayer2
             {
                 double newValue = this.ProgressSlider.Value * dur.TotalMilliseconds;
                 VideoWindow.Position = TimeSpan.FromMilliseconds(newValue);
+                // The label shows the new position, also when paused and no timer tick follows.
+                pos = VideoWindow.Position;
             }
 
             // Display the new time
