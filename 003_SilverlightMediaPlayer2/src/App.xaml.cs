@@ -28,20 +28,21 @@ namespace SilverlightMediaPlayer2
             string logoUrl = string.Empty;
 
             // Unknown keys are ignored, and a key absent from InitParams leaves its URL empty,
-            // which Page treats as "not given".
+            // which Page treats as "not given". The web parts percent-encode "%", "," and "=" in
+            // each value, so each is decoded here.
             foreach (KeyValuePair<string, string> parameter in e.InitParams)
             {
                 // Media file
                 if (parameter.Key == "MediaFileUrl")
-                    mediaFileUrl = parameter.Value;
+                    mediaFileUrl = Uri.UnescapeDataString(parameter.Value);
 
                 // Media Image
                 if (parameter.Key == "MediaImageUrl")
-                    mediaImageUrl = parameter.Value;
+                    mediaImageUrl = Uri.UnescapeDataString(parameter.Value);
 
                 // Logo Image
                 if (parameter.Key == "LogoUrl")
-                    logoUrl = parameter.Value;
+                    logoUrl = Uri.UnescapeDataString(parameter.Value);
             }
 
             this.RootVisual = new Page(mediaFileUrl, mediaImageUrl, logoUrl);

@@ -28,9 +28,9 @@ namespace Microsoft.Silverlight
             child.Source = "~/ClientBin/SilverlightMediaPlayer2/SilverlightMediaPlayer2.xap";
             child.Width = new Unit(base.Width);
             child.Height = new Unit(base.Height);
-            // Both values are joined with commas and are not escaped, so an address containing a
-            // comma or an equals sign splits the parameter list.
-            child.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1}", mediaSource, this.PlaceHolderSource);
+            // Both values are joined with commas, so each is escaped to keep an address containing a
+            // comma or an equals sign in its place; the player decodes them.
+            child.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1}", mediaSource.ToInitParam(), this.PlaceHolderSource.ToInitParam());
             base.Controls.Add(child);
         }
 

@@ -71,7 +71,7 @@ namespace Microsoft.Silverlight
 
         public override ConnectionRunAt CanRunAt()
         {
-            return ConnectionRunAt.Client;
+            return ConnectionRunAt.Server;
         }
 
         public override void EnsureInterfaces()
@@ -80,7 +80,7 @@ namespace Microsoft.Silverlight
             {
                 // A SecurityException here does not stop the page; it sets a flag, and the render
                 // method then shows the error message in place of the part.
-                base.RegisterInterface("MyCellConsumerInterface", "ICellConsumer", 1, ConnectionRunAt.Client, this, string.Empty, "Consume Cell From", "Consumes a single value from another Web Part.");
+                base.RegisterInterface("MyCellConsumerInterface", "ICellConsumer", 1, ConnectionRunAt.Server, this, string.Empty, "Consume Cell From", "Consumes a single value from another Web Part.");
             }
             catch (SecurityException)
             {

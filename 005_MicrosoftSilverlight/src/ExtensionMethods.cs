@@ -64,5 +64,17 @@ namespace Microsoft.Silverlight
             if (pos < 0 || pos > source.Length) return source;
             return source.Substring(0, pos);
         }
+
+        /// <summary>
+        /// Gets the value as it goes into a Silverlight initParams list: "%", "," and "=" are
+        /// percent-encoded, so the value keeps its place and the player's
+        /// Uri.UnescapeDataString gives it back exactly. A null source gives an empty string.
+        /// </summary>
+        /// <param name="source">Source value to evaluate.</param>
+        /// <returns>The encoded value.</returns>
+        public static string ToInitParam(this string source)
+        {
+            return (source ?? string.Empty).Replace("%", "%25").Replace(",", "%2C").Replace("=", "%3D");
+        }
     }
 }

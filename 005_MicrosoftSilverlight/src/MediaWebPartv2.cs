@@ -155,9 +155,9 @@ namespace Microsoft.Silverlight
                 // The player receives the media address whose extension was checked above; the
                 // download address is only for the link.
                 this.slMediaControl.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1},LogoUrl={2}",
-                                                                    currentMediaSource,
-                                                                    currentImageSource,
-                                                                    currentLogoSource);
+                                                                    currentMediaSource.ToInitParam(),
+                                                                    currentImageSource.ToInitParam(),
+                                                                    currentLogoSource.ToInitParam());
 
                 // render the control
                 base.Render(writer);
