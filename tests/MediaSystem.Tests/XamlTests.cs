@@ -14,13 +14,13 @@ namespace MediaSystem.Tests
     public class XamlTests
     {
         private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
-        private static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "003_SilverlightMediaPlayer2", "src");
+        private static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "SilverlightMediaPlayer2");
 
         [Fact]
         public void PageXamlDeclaresEveryElementAndHandlerThatTheCodeUses()
         {
             XDocument page = XDocument.Load(Path.Combine(Folder, "Page.xaml"));
-            string code = File.ReadAllText(Path.Combine(Folder, "page.cs"));
+            string code = File.ReadAllText(Path.Combine(Folder, "Page.xaml.cs"));
             Dictionary<string, XElement> named = page.Descendants().Where(e => e.Attribute(X + "Name") != null).ToDictionary(e => (string)e.Attribute(X + "Name"));
 
             var types = new Dictionary<string, string> {
