@@ -18,8 +18,8 @@ namespace Microsoft.Silverlight
 
         protected override void CreateChildControls()
         {
-            Table child = new Table();
-            child.Width = Unit.Percentage(100.0);
+            Table table = new Table();
+            table.Width = Unit.Percentage(100.0);
             TableRow row = new TableRow();
             TableCell cell = new TableCell();
             Label label = new Label();
@@ -32,7 +32,7 @@ namespace Microsoft.Silverlight
             this.txtMediaSource.Text = string.IsNullOrEmpty(this.mediaWebPart.MediaSource) ? string.Empty : this.mediaWebPart.MediaSource;
             cell.Controls.Add(this.txtMediaSource);
             row.Cells.Add(cell);
-            child.Rows.Add(row);
+            table.Rows.Add(row);
             row = new TableRow();
             cell = new TableCell();
             label = new Label();
@@ -44,8 +44,8 @@ namespace Microsoft.Silverlight
             this.txtPlaceHolderSource.Text = string.IsNullOrEmpty(this.mediaWebPart.PlaceHolderSource) ? string.Empty : this.mediaWebPart.PlaceHolderSource;
             cell.Controls.Add(this.txtPlaceHolderSource);
             row.Cells.Add(cell);
-            child.Rows.Add(row);
-            this.Controls.Add(child);
+            table.Rows.Add(row);
+            this.Controls.Add(table);
         }
 
         protected override void OnInit(EventArgs e)

@@ -23,22 +23,21 @@ namespace Microsoft.Silverlight
         protected override void CreateChildControls()
         {
             string mediaSource = string.IsNullOrEmpty(this._connectedValue) ? this.MediaSource : this._connectedValue;
-            System.Web.UI.SilverlightControls.Silverlight child = new System.Web.UI.SilverlightControls.Silverlight();
-            child.ID = "SilverlightFileUploadXaml";
-            child.Source = "~/ClientBin/SilverlightMediaPlayer2/SilverlightMediaPlayer2.xap";
-            child.Width = new Unit(base.Width);
-            child.Height = new Unit(base.Height);
+            Silverlight player = new Silverlight();
+            player.ID = "SilverlightFileUploadXaml";
+            player.Source = "~/ClientBin/SilverlightMediaPlayer2/SilverlightMediaPlayer2.xap";
+            player.Width = new Unit(base.Width);
+            player.Height = new Unit(base.Height);
             // Both values are joined with commas, so each is escaped to keep an address containing a
             // comma or an equals sign in its place; the player decodes them.
-            child.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1}", mediaSource.ToInitParam(), this.PlaceHolderSource.ToInitParam());
-            base.Controls.Add(child);
+            player.InitParameters = string.Format("MediaFileUrl={0},MediaImageUrl={1}", mediaSource.ToInitParam(), this.PlaceHolderSource.ToInitParam());
+            base.Controls.Add(player);
         }
 
         [ConnectionConsumer("Row")]
         public void GetConnectionInterface(IWebPartRow providerPart)
         {
-            RowCallback callback = new RowCallback(this.ReceiveRow);
-            providerPart.GetRowData(callback);
+            providerPart.GetRowData(this.ReceiveRow);
         }
 
         public override ToolPart[] GetToolParts()

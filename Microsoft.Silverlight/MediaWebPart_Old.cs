@@ -6,7 +6,6 @@ namespace Microsoft.Silverlight
     using Microsoft.SharePoint.WebPartPages;
     using Microsoft.SharePoint.WebPartPages.Communication;
     using System;
-    using System.Runtime.CompilerServices;
     using System.Security;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
@@ -26,23 +25,8 @@ namespace Microsoft.Silverlight
         private string _connectedWebPartTitle = string.Empty;
         private string _registrationErrorMsg = "An error has occurred trying to register your connection interfaces.";
         private bool _registrationErrorOccurred = false;
-        private CellConsumerInitEventHandler cellConsumerInit;
 
-        public event CellConsumerInitEventHandler CellConsumerInit
-        {
-            // The add and remove accessors lock on this instance, so concurrent subscribers cannot
-            // lose each other's handlers during the combine.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.cellConsumerInit = (CellConsumerInitEventHandler) Delegate.Combine(this.cellConsumerInit, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.cellConsumerInit = (CellConsumerInitEventHandler) Delegate.Remove(this.cellConsumerInit, value);
-            }
-        }
+        public event CellConsumerInitEventHandler CellConsumerInit;
 
         public void CellProviderInit(object sender, CellProviderInitEventArgs cellProviderInitEventArgs)
         {
@@ -116,12 +100,12 @@ namespace Microsoft.Silverlight
         {
             // The event is raised only after a connection was made and at least one handler is
             // attached.
-            if (this._connected && this.cellConsumerInit != null)
+            if (this._connected && this.CellConsumerInit != null)
             {
                 CellConsumerInitEventArgs e = new CellConsumerInitEventArgs();
                 e.FieldName = this._cellName;
                 e.FieldDisplayName = this._cellDisplayName;
-                this.cellConsumerInit(this, e);
+                this.CellConsumerInit(this, e);
             }
         }
 
