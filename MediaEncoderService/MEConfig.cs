@@ -81,9 +81,7 @@ namespace MediaEncoderService
         /// </summary>
         public bool Update()
         {
-            bool changed = false;
-
-            changed = configurationList.Update(configWeb, configList);
+            bool changed = configurationList.Update(configWeb, configList);
             if (changed)
             {
                 // Configuration has changed store values

@@ -52,10 +52,9 @@ namespace MediaEncoderService
                 if (fileField != null)
                 {
                     const string isprimary = "isprimary=\"true\"";
-                    int primaryIndex = 0;
                     // Finds the file element text after isprimary="true" and compares it to this
                     // file's name, ignoring case.
-                    primaryIndex = fileField.FieldValue.ToLower().IndexOf(isprimary);
+                    int primaryIndex = fileField.FieldValue.ToLower().IndexOf(isprimary);
                     if (primaryIndex != -1)
                     {
                         primaryIndex = fileField.FieldValue.IndexOf(">", primaryIndex);
@@ -133,7 +132,7 @@ namespace MediaEncoderService
             recoder = Recoder;
             // Must be done before any call to GetField, which the early return for unconfigured
             // stores also relies on.
-            fields = new Hashtable();   // Must be done before any call to GetField
+            fields = new Hashtable();
                         
             // Assumes a backslash in the path; without one LastIndexOf gives -1 and Substring
             // throws.
